@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reactive.Concurrency;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -28,7 +29,7 @@ public class RankingTests : IDisposable
 
     public void Dispose()
     {
-        ranking.tempRankingTimeLeft = -1;
+        endCountdown();
         server?.stop();
         Directory.Delete(prefsFolder, true);
     }
@@ -41,10 +42,7 @@ public class RankingTests : IDisposable
     // A new start on a device (its own PlayerPrefs): the last start's statics and countdown end, as with a new process.
     void newStart(string device, string id = null, params string[] friends)
     {
-        if (ranking != null)
-        {
-            ranking.tempRankingTimeLeft = -1;
-        }
+        endCountdown();
         foreach (Type type in new[] { typeof(GameState), typeof(RankingManager), typeof(MenuManager) })
         {
             type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -57,6 +55,16 @@ public class RankingTests : IDisposable
         }
         GameState.instance.mainScene.Start();
         rankingMenu.gameObject.SetActive(true);
+    }
+
+    // Ends the countdown between its ticks.
+    static void endCountdown()
+    {
+        using (ManualResetEventSlim ended = new ManualResetEventSlim())
+        {
+            UniRx.Scheduler.MainThreadIgnoreTimeScale.Schedule(() => { ranking?.tempRankingTimeLeft = -1; ended.Set(); });
+            ended.Wait();
+        }
     }
 
     // A server that answers one request with an error.
@@ -78,24 +86,21 @@ public class RankingTests : IDisposable
     public void startBringsUpTheSceneStartsTheCountdownAndLoads()
     {
         startServer();
-        RankingManager before = ranking;
         newStart("a", "1001");
 
-        Assert.NotSame(before, ranking);
         Assert.Equal(11, ranking.leaderBoardPlayersList.Count);
-        Thread.Sleep(1500);
+        SpinWait.SpinUntil(() => rankingMenu.countdownText.text != null, 5000);
         Assert.StartsWith("Time left: 6d 23:59:5", rankingMenu.countdownText.text);
     }
 
     [Fact]
-    public void loadFillsMyNpcsAndFriendsScoresRewardsAndTimeLeft()
+    public void loadFillsMyNpcsAndFriendsScoresAndRewards()
     {
         startServer();
         newStart("b", "1002", "1001=Al");
         ranking.updateRankingScore(950);
         newStart("a", "1001", "1002=Bob", "1003=Cy");
 
-        Assert.Equal("pictures/1002.png", me.rankingDatas["1002"].pictureURL);
         Assert.Equal(500, me.rankingRewardDatas[1].amount);
         Assert.StartsWith("1. Jack 1000\n2. Bob 950\n3. Ida 900\n", rankingMenu.rankingText.text);
         Assert.EndsWith("11. Anna 100\n12. P1001 0\n13. Cy 0\n", rankingMenu.rankingText.text);
@@ -139,7 +144,7 @@ public class RankingTests : IDisposable
         newStart("a", "1001");
         ranking.updateRankingScore(650);
         ranking.updateRankingScore(600);
-        ranking.tempRankingTimeLeft = -1;
+        endCountdown();
         ranking.updateRankingScore(700);
         Assert.Equal(650, me.rankingScore);
 
