@@ -46,6 +46,6 @@ public class NetworkManager
     /// </summary>
     public static string checkError(JSONNode jsonNode)
     {
-        return (string)jsonNode["Error"];
+        return jsonNode["Error"];
     }
 }

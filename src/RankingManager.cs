@@ -231,7 +231,7 @@ public class RankingManager : MonoBehaviour
             GameState.instance.me.clearRankingDatas();
             if (jsonNode["PlayerScore"] != null)
             {
-                string id = (string)jsonNode["PlayerScore"]["Fbid"];
+                string id = jsonNode["PlayerScore"]["Fbid"];
                 int score = jsonNode["PlayerScore"]["Score"].AsInt;
                 GameState.instance.me.setRankingScore(score);
                 GameState.instance.me.updateRankingData(GameState.instance.me.portalId, score);
@@ -283,7 +283,7 @@ public class RankingManager : MonoBehaviour
                 {
                     JSONNode fScore = friendScores[i];
 
-                    string id = (string)fScore["Fbid"];
+                    string id = fScore["Fbid"];
                     int score = fScore["Score"].AsInt;
 
                     GameState.instance.me.updateRankingData(id, score);
@@ -298,7 +298,7 @@ public class RankingManager : MonoBehaviour
                 {
                     JSONNode reward = rewards[i];
 
-                    RankingRewardData data = new RankingRewardData((string)reward["Type"], reward["Amt"].AsInt);
+                    RankingRewardData data = new RankingRewardData(reward["Type"], reward["Amt"].AsInt);
                     rewardDatas.Add(data);
                 }
 

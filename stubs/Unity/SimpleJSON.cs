@@ -45,7 +45,7 @@ namespace SimpleJSON
             get { return new JSONArray(node); }
         }
 
-        public static explicit operator string(JSONNode jsonNode)
+        public static implicit operator string(JSONNode jsonNode)
         {
             return jsonNode == null ? null : jsonNode.node.ToString();
         }
