@@ -331,7 +331,7 @@ public class RankingManager : MonoBehaviour
             //Check all names and picture urls from dictionary
             foreach (KeyValuePair<string, RankingData> pair in GameState.instance.me.rankingDatas)
             {
-                NpcConfigId npcId = (NpcConfigId)(int)long.Parse(pair.Key);
+                NpcConfigId npcId = (NpcConfigId)long.Parse(pair.Key);
 
                 if (System.Enum.IsDefined(typeof(NpcConfigId), npcId))
                 {

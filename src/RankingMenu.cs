@@ -39,7 +39,7 @@ public class RankingMenu : MonoBehaviour
     /// </summary>
     public static string getName(string id)
     {
-        NpcConfigId npcId = (NpcConfigId)(int)long.Parse(id);
+        NpcConfigId npcId = (NpcConfigId)long.Parse(id);
         if (System.Enum.IsDefined(typeof(NpcConfigId), npcId))
         {
             return npcId.ToString();
